@@ -1,0 +1,7 @@
+namespace EmbeddedFontEditor.Diagnostics
+{
+    public static class DebugSettings
+    {
+        public static readonly bool OutputDebug;
+    }
+}

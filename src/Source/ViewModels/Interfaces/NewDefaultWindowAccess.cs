@@ -1,0 +1,7 @@
+namespace EmbeddedFontEditor.ViewModels.Interfaces
+{
+    public interface INewDefaultWindowAccess
+    {
+        void CloseDialog(bool ok);
+    }
+}

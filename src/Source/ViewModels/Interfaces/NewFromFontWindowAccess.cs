@@ -1,0 +1,7 @@
+namespace EmbeddedFontEditor.ViewModels.Interfaces
+{
+    public interface INewFromFontWindowAccess
+    {
+        void CloseDialog(bool ok);
+    }
+}
