@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace EmbeddedFontEditor
+{
+    public partial class MainWindow : Window
+    {
+        public MainWindow()
+        {
+            this.InitializeComponent();
+        }
+    }
+}
