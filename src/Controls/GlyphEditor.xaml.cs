@@ -545,9 +545,11 @@ namespace EmbeddedFontEditor.Controls
                 {
                     byte brush = glyph.Data[x, y] == 0 ? (byte)1 : (byte)0;
                     glyph.Data[x, y] = brush;
+                    glyph.NotifyChanged();
 
                     state = State.Draw;
                     stateData = new DrawStateData(brush);
+                    this.CaptureMouse();
                 }
 
                 this.InvalidateVisual();
@@ -558,12 +560,13 @@ namespace EmbeddedFontEditor.Controls
 
                 state = State.Pan;
                 stateData = new PanStateData(cursor);
+                this.CaptureMouse();
             }
             else if (state is State.Idle && e.ChangedButton == MouseButton.Right)
             {
                 Classes.AbsolutePoint point = this.ScreenToAbsolute(new Classes.ScreenPoint((float)e.GetPosition(this).X, (float)e.GetPosition(this).Y));
 
-                this.FloodFill((int)point.X, (int)point.Y);
+                this.FloodFill((int)Math.Floor(point.X), (int)Math.Floor(point.Y));
             }
         }
 
@@ -573,11 +576,13 @@ namespace EmbeddedFontEditor.Controls
             {
                 state = State.Idle;
                 stateData = null;
+                this.ReleaseMouseCapture();
             }
             else if (state is State.Pan && e.ChangedButton == MouseButton.Middle)
             {
                 state = State.Idle;
                 stateData = null;
+                this.ReleaseMouseCapture();
             }
         }
 
@@ -586,8 +591,8 @@ namespace EmbeddedFontEditor.Controls
             if (glyph != null)
             {
                 Classes.AbsolutePoint absolutePoint = this.ScreenToAbsolute(new Classes.ScreenPoint((float)e.GetPosition(this).X, (float)e.GetPosition(this).Y));
-                int x = (int)absolutePoint.X;
-                int y = (int)absolutePoint.Y;
+                int x = (int)Math.Floor(absolutePoint.X);
+                int y = (int)Math.Floor(absolutePoint.Y);
 
                 if (x >= 0 && x < glyph.Width && y >= 0 && y < glyph.Height)
                 {
@@ -609,6 +614,7 @@ namespace EmbeddedFontEditor.Controls
                 if (x >= 0 && y >= 0 && x < glyph.Width && y < glyph.Height)
                 {
                     glyph.Data[x, y] = ((DrawStateData)stateData).Brush;
+                    glyph.NotifyChanged();
                     this.InvalidateVisual();
                 }
             }

@@ -83,6 +83,30 @@ namespace EmbeddedFontEditor.Tests
         }
 
         [Fact]
+        public void DeltasMinusOneStopsAtZero()
+        {
+            this.viewModel.Glyphs[0].Delta = 0;
+
+            this.viewModel.MoveAllDeltasCommand.Execute("0");
+
+            Assert.Equal((0u, 5u), (this.viewModel.Glyphs[0].Delta, this.viewModel.Glyphs[1].Delta));
+        }
+
+        [Fact]
+        public void GlyphCommandsLeaveFontAsItWasWithoutSelectedGlyph()
+        {
+            this.viewModel.CurrentGlyph = null;
+            this.viewModel.CopySource = this.viewModel.Glyphs[66];
+
+            this.viewModel.OptimizeThisCommand.Execute(null);
+            this.viewModel.AlignOriginCommand.Execute("0");
+            this.viewModel.AlignOriginCommand.Execute("1");
+            this.viewModel.CopyFromCommand.Execute(null);
+
+            Assert.All(this.viewModel.Glyphs, g => Assert.Equal((5u, 5u, 0, 0, 6u), (g.Width, g.Height, g.OffsetX, g.OffsetY, g.Delta)));
+        }
+
+        [Fact]
         public void AlignOriginPutsOriginAtFirstInkedColumnAndRow()
         {
             this.viewModel.CurrentGlyph.Data[2, 3] = 1;

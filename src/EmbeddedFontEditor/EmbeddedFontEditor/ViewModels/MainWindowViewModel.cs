@@ -278,6 +278,8 @@ namespace EmbeddedFontEditor.ViewModels
 
 		void DoOptimizeThis()
 		{
+			if (this.CurrentGlyph == null) return;
+
 			OptimizeGlyph(CurrentGlyph);
 		}
 
@@ -316,6 +318,8 @@ namespace EmbeddedFontEditor.ViewModels
 
 		void DoAlignOrigin(int variant)
 		{
+			if (this.CurrentGlyph == null) return;
+
 			if (variant == 0)
 			{
 				// Left X align
@@ -345,7 +349,7 @@ namespace EmbeddedFontEditor.ViewModels
 			{
 				switch (param)
 				{
-					case 0: --glyphs[i].Delta; break;
+					case 0: if (glyphs[i].Delta > 0) --glyphs[i].Delta; break;
 					case 1: ++glyphs[i].Delta; break;
 					default: break;
 				}
@@ -355,7 +359,7 @@ namespace EmbeddedFontEditor.ViewModels
 
 		void DoCopyFrom()
 		{
-			if (this.CopySource != null)
+			if (this.CopySource != null && this.CurrentGlyph != null)
 			{
 				this.CurrentGlyph.Delta = this.CopySource.Delta;
 				this.CurrentGlyph.OffsetX = this.CopySource.OffsetX;
@@ -459,6 +463,7 @@ namespace EmbeddedFontEditor.ViewModels
 							this.CurrentGlyph.Data[x, y] = val > 128 ? (byte)0 : (byte)1;
 						}
 					}
+					this.CurrentGlyph.NotifyChanged();
 				}
 				catch
 				{

@@ -23,8 +23,8 @@ namespace EmbeddedFontEditor.ViewModels
 				glyphsToPreview = previewString.Select(c => glyphs.FirstOrDefault(g => g.Code == c)).Where(g => g != null).ToList();
 			}
 			var fw = glyphsToPreview.Where(g => g.Used).Aggregate(0, (prev, glyph) => prev + (int)glyph.Delta);
-			var ww = (int)glyphsToPreview.Where(g => g.Used).Max(g => g.Delta);
-			var wh = (int)glyphsToPreview.Where(g => g.Used).Max(g => g.Height);
+			var ww = (int)glyphsToPreview.Where(g => g.Used).Select(g => g.Delta).DefaultIfEmpty(1u).Max();
+			var wh = (int)glyphsToPreview.Where(g => g.Used).Select(g => g.Height).DefaultIfEmpty(1u).Max();
 
 			var bitmap = new Bitmap(fw + 2 * ww, 3 * wh, PixelFormat.Format24bppRgb);
 			using (var g = Graphics.FromImage(bitmap))
