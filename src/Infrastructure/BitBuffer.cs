@@ -1,4 +1,3 @@
-using EmbeddedFontEditor.Diagnostics;
 using System;
 using System.Collections.Generic;
 
@@ -14,7 +13,6 @@ namespace EmbeddedFontEditor.Infrastructure
         {
             if (bit > 1) throw new ArgumentOutOfRangeException("bit");
             bits.Add(bit);
-            _ = DebugSettings.OutputDebug;
             ++currentBit;
             if (bits.Count == 8)
             {
@@ -36,7 +34,6 @@ namespace EmbeddedFontEditor.Infrastructure
             {
                 PushBit((byte)(((value & (1 << (i - 1))) == 0) ? 0 : 1));
             }
-            _ = DebugSettings.OutputDebug;
         }
 
         public void PushSignedInt(int value, byte bits)
@@ -46,7 +43,6 @@ namespace EmbeddedFontEditor.Infrastructure
             {
                 PushBit((byte)(((value & (1 << (i - 1))) == 0) ? 0 : 1));
             }
-            _ = DebugSettings.OutputDebug;
         }
 
         public void PadToByte()

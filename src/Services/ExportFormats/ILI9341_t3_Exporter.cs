@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using EmbeddedFontEditor.Diagnostics;
 
 namespace EmbeddedFontEditor.Services.ExportFormats
 {
@@ -206,7 +205,6 @@ namespace EmbeddedFontEditor.Services.ExportFormats
             CharRange range1, CharRange range2, byte bitsIndex, byte bitsWidth,
             byte bitsHeight, byte bitsXOffset, byte bitsYOffset, byte bitsDelta, byte lineSpace, int capHeight)
         {
-            _ = DebugSettings.OutputDebug;
             StringBuilder cFile = new StringBuilder();
             StringBuilder hFile = new StringBuilder();
 
@@ -296,26 +294,18 @@ namespace EmbeddedFontEditor.Services.ExportFormats
             BitBuffer buffer = new BitBuffer();
             foreach (int code in CombineRanges(range1, range2))
             {
-                _ = DebugSettings.OutputDebug;
-
                 if ((buffer.CurrentBit % 8) != 0)
                     throw new InvalidOperationException("Data buffer is not padded to byte boundary!");
 
                 indices[code] = buffer.CurrentBit / 8;
 
                 buffer.PushUnsignedInt(0, 3);
-                _ = DebugSettings.OutputDebug;
                 buffer.PushUnsignedInt(glyphs[code].Width, stats.WidthBits);
-                _ = DebugSettings.OutputDebug;
                 buffer.PushUnsignedInt(glyphs[code].Height, stats.HeightBits);
-                _ = DebugSettings.OutputDebug;
                 buffer.PushSignedInt(glyphs[code].OffsetX, stats.XOffsetBits);
-                _ = DebugSettings.OutputDebug;
                 buffer.PushSignedInt((-glyphs[code].OffsetY - (int) glyphs[code].Height) + stats.CapHeight, stats.YOffsetBits);
-                _ = DebugSettings.OutputDebug;
 
                 buffer.PushUnsignedInt(glyphs[code].Delta, stats.DeltaBits);
-                _ = DebugSettings.OutputDebug;
                 for (int y = 0; y < glyphs[code].Data.GetLength(1); ++y)
                 {
                     // find range length
@@ -330,34 +320,27 @@ namespace EmbeddedFontEditor.Services.ExportFormats
                     if (currenRangeY == y)
                     {
                         buffer.PushBit(0);
-                        _ = DebugSettings.OutputDebug;
                         for (int x = 0; x < glyphs[code].Data.GetLength(0); ++x)
                         {
                             buffer.PushBit(glyphs[code].Data[x, y]);
                         }
-                        _ = DebugSettings.OutputDebug;
                     }
                     else
                     {
                         int length = currenRangeY - y + 1;
                         buffer.PushBit(1);
-                        _ = DebugSettings.OutputDebug;
                         buffer.PushUnsignedInt((uint) (length - 2u), 3);
-                        _ = DebugSettings.OutputDebug;
                         for (int x = 0; x < glyphs[code].Data.GetLength(0); ++x)
                         {
                             buffer.PushBit(glyphs[code].Data[x, y]);
                         }
-                        _ = DebugSettings.OutputDebug;
                         y = currenRangeY;
                     }
                 }
                 buffer.PadToByte();
-                _ = DebugSettings.OutputDebug;
             }
 
             List<byte> bitmapData = buffer.Pack();
-            _ = DebugSettings.OutputDebug;
             uint maxIndex = 0;
             for (int i = 0; i < indices.Length; ++i) maxIndex = Math.Max(maxIndex, indices[i]);
 
@@ -366,10 +349,8 @@ namespace EmbeddedFontEditor.Services.ExportFormats
             foreach (int code in CombineRanges(range1, range2))
             {
                 buffer.PushUnsignedInt(indices[code], indexBits);
-                _ = DebugSettings.OutputDebug;
             }
             List<byte> indexData = buffer.Pack();
-            _ = DebugSettings.OutputDebug;
 
             var files = BuildFileContents(fileName, glyphs, bitmapData, indexData, range1, range2, indexBits, stats.WidthBits, stats.HeightBits, stats.XOffsetBits, stats.YOffsetBits, stats.DeltaBits, 0, stats.CapHeight);
 
