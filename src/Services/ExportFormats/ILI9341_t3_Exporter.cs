@@ -167,8 +167,7 @@ namespace EmbeddedFontEditor.Services.ExportFormats
                     maxDelta = Math.Max(maxDelta, glyphs[i].Delta);
                 }
             }
-            var stats = new GlyphStats(maxGlyphWidth, maxGlyphHeight, minXOffset, maxXOffset, minYOffset, maxYOffset, maxDelta);
-            return stats;
+            return new GlyphStats(maxGlyphWidth, maxGlyphHeight, minXOffset, maxXOffset, minYOffset, maxYOffset, maxDelta);
         }
 
         private static bool CheckSameRow(byte[,] rows, int y1, int y2)
@@ -309,15 +308,15 @@ namespace EmbeddedFontEditor.Services.ExportFormats
                 for (int y = 0; y < glyphs[code].Data.GetLength(1); ++y)
                 {
                     // find range length
-                    int currenRangeY = y;
-                    while ((currenRangeY < glyphs[code].Data.GetLength(1) - 2) &&
-                        CheckSameRow(glyphs[code].Data, y, currenRangeY + 1) &&
-                        ((currenRangeY - y + 1) < 9))
+                    int currentRangeY = y;
+                    while ((currentRangeY < glyphs[code].Data.GetLength(1) - 2) &&
+                        CheckSameRow(glyphs[code].Data, y, currentRangeY + 1) &&
+                        ((currentRangeY - y + 1) < 9))
                     {
-                        ++currenRangeY;
+                        ++currentRangeY;
                     }
 
-                    if (currenRangeY == y)
+                    if (currentRangeY == y)
                     {
                         buffer.PushBit(0);
                         for (int x = 0; x < glyphs[code].Data.GetLength(0); ++x)
@@ -327,14 +326,14 @@ namespace EmbeddedFontEditor.Services.ExportFormats
                     }
                     else
                     {
-                        int length = currenRangeY - y + 1;
+                        int length = currentRangeY - y + 1;
                         buffer.PushBit(1);
                         buffer.PushUnsignedInt((uint) (length - 2u), 3);
                         for (int x = 0; x < glyphs[code].Data.GetLength(0); ++x)
                         {
                             buffer.PushBit(glyphs[code].Data[x, y]);
                         }
-                        y = currenRangeY;
+                        y = currentRangeY;
                     }
                 }
                 buffer.PadToByte();
