@@ -413,11 +413,11 @@ namespace EmbeddedFontEditor.ViewModels
 				case 2:
 				{
 					// up
-					for (int x = 0; x < this.CurrentGlyph.Data.GetLength(1) - 1; ++x)
+					for (int y = 0; y < this.CurrentGlyph.Data.GetLength(1) - 1; ++y)
 					{
-						for (int y = 0; y < this.CurrentGlyph.Data.GetLength(0); ++y)
+						for (int x = 0; x < this.CurrentGlyph.Data.GetLength(0); ++x)
 						{
-							this.CurrentGlyph.Data[y, x] = this.CurrentGlyph.Data[y, x + 1];
+							this.CurrentGlyph.Data[x, y] = this.CurrentGlyph.Data[x, y + 1];
 						}
 					}
 					break;
@@ -426,11 +426,11 @@ namespace EmbeddedFontEditor.ViewModels
 				case 3:
 				{
 					// down
-					for (int x = this.CurrentGlyph.Data.GetLength(1) - 1; x > 0; --x)
+					for (int y = this.CurrentGlyph.Data.GetLength(1) - 1; y > 0; --y)
 					{
-						for (int y = 0; y < this.CurrentGlyph.Data.GetLength(0); ++y)
+						for (int x = 0; x < this.CurrentGlyph.Data.GetLength(0); ++x)
 						{
-							this.CurrentGlyph.Data[y, x] = this.CurrentGlyph.Data[y, x - 1];
+							this.CurrentGlyph.Data[x, y] = this.CurrentGlyph.Data[x, y - 1];
 						}
 					}
 					break;
