@@ -22,15 +22,15 @@ namespace EmbeddedFontEditor.ViewModels
 			{
 				glyphsToPreview = previewString.Select(c => glyphs.FirstOrDefault(g => g.Code == c)).Where(g => g != null).ToList();
 			}
-			var fw = glyphsToPreview.Where(g => g.Used).Aggregate(0, (prev, glyph) => prev + (int)glyph.Delta);
-			var ww = (int)glyphsToPreview.Where(g => g.Used).Select(g => g.Delta).DefaultIfEmpty(1u).Max();
-			var wh = (int)glyphsToPreview.Where(g => g.Used).Select(g => g.Height).DefaultIfEmpty(1u).Max();
+			var textWidth = glyphsToPreview.Where(g => g.Used).Aggregate(0, (prev, glyph) => prev + (int)glyph.Delta);
+			var maxDelta = (int)glyphsToPreview.Where(g => g.Used).Select(g => g.Delta).DefaultIfEmpty(1u).Max();
+			var maxHeight = (int)glyphsToPreview.Where(g => g.Used).Select(g => g.Height).DefaultIfEmpty(1u).Max();
 
-			var bitmap = new Bitmap(fw + 2 * ww, 3 * wh, PixelFormat.Format24bppRgb);
+			var bitmap = new Bitmap(textWidth + 2 * maxDelta, 3 * maxHeight, PixelFormat.Format24bppRgb);
 			using (var g = Graphics.FromImage(bitmap))
 			{
 				g.FillRectangle(Brushes.White, new Rectangle(0, 0, bitmap.Width, bitmap.Height));
-				Point p = new Point(ww, wh);
+				Point p = new Point(maxDelta, maxHeight);
 				for (int i = 0; i < glyphsToPreview.Count; ++i)
 				{
 					var glyph = glyphsToPreview[i];
