@@ -70,8 +70,7 @@ namespace EmbeddedFontEditor.Tools
         {
             List<GlyphModel> models = new List<GlyphModel>();
 
-            int M = 0x20;
-            for (int i = 0; i < M; ++i)
+            for (int i = 0; i < 0x20; ++i)
             {
                 models.Add(new GlyphModel() { Code = (byte)i, Delta = 1, Width = 1, Height = 1, OffsetX = 0, OffsetY = 0, Used = false });
             }
@@ -102,7 +101,7 @@ namespace EmbeddedFontEditor.Tools
                             Height = (uint)dim.Height,
                             Width = (uint)dim.Width,
                             Delta = (uint) Math.Max(1f, dim.Width - metric.tmExternalLeading - metric.tmInternalLeading),
-                            OffsetX = (int)-metric.tmInternalLeading,
+                            OffsetX = -metric.tmInternalLeading,
                             OffsetY = 0,
                             Used = true
                         };
