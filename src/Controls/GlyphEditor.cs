@@ -7,7 +7,6 @@ using System.Windows.Media;
 
 using EmbeddedFontEditor.Models;
 
-using OsClipboard = System.Windows.Clipboard;
 using WinPoint = System.Windows.Point;
 using WinRect = System.Windows.Rect;
 
@@ -132,7 +131,7 @@ namespace EmbeddedFontEditor.Controls
                 }
                 else
                 {
-                    float workingAreaMarginX = ((float)Math.Max(glyph.Width, glyph.Height) * WORKING_AREA_SIZE_MULTIPLIER - System.Math.Max(glyph.Width, glyph.Height)) / 2;
+                    float workingAreaMarginX = (Math.Max(glyph.Width, glyph.Height) * WORKING_AREA_SIZE_MULTIPLIER - Math.Max(glyph.Width, glyph.Height)) / 2;
                     float workingAreaMarginY = workingAreaMarginX;
 
                     Classes.AbsoluteRect workingArea = new(-workingAreaMarginX, -workingAreaMarginY, glyph.Width + workingAreaMarginX, glyph.Height + workingAreaMarginY);
@@ -329,7 +328,7 @@ namespace EmbeddedFontEditor.Controls
 
         private void PaintGlyph(DrawingContext drawingContext)
         {
-            Classes.ScreenRect bounds = AbsoluteToScreen(new Classes.AbsoluteRect(0, 0, (float)glyph.Width, (float)glyph.Height));
+            Classes.ScreenRect bounds = AbsoluteToScreen(new Classes.AbsoluteRect(0, 0, glyph.Width, glyph.Height));
 
             Brush workingBrush = new SolidColorBrush(Color.FromRgb(255, 255, 255));
             drawingContext.DrawRectangle(workingBrush, null, bounds.ToRect());
@@ -388,7 +387,7 @@ namespace EmbeddedFontEditor.Controls
             // Draw offset
             Pen offsetPen = new(new SolidColorBrush(Color.FromRgb(255, 72, 104)), 1);
 
-            Classes.ScreenPoint offset = new(-glyph.OffsetX, -glyph.OffsetY);
+            Classes.AbsolutePoint offset = new(-glyph.OffsetX, -glyph.OffsetY);
 
             lineStart = AbsoluteToScreen(new Classes.AbsolutePoint(offset.X, offset.Y - 2));
             lineEnd = AbsoluteToScreen(new Classes.AbsolutePoint(offset.X, offset.Y + 2));
